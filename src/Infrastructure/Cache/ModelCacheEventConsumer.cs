@@ -1,0 +1,15 @@
+using Nop.Core.Caching;
+
+namespace MelveVo.Plugin.Promotion.NewsletterSubscription.Infrastructure.Cache;
+
+
+public class ModelCacheEventConsumer
+{
+    #region Constants
+
+    public const string THEMES_PATH = "MelveVo.Themes_Path-{0}-{1}";
+
+    public static CacheKey THEMES_PATH_CacheKey => new CacheKey(THEMES_PATH);
+
+    #endregion
+}

@@ -1,0 +1,202 @@
+using MelveVo.Plugin.Promotion.NewsletterSubscription.Components;
+using MelveVo.Plugin.Promotion.NewsletterSubscription.Logger;
+using Nop.Core;
+using Nop.Core.Domain.Cms;
+using Nop.Core.Domain.Messages;
+using Nop.Core.Infrastructure;
+using Nop.Data;
+using Nop.Services.Common;
+using Nop.Services.Configuration;
+using Nop.Services.Plugins;
+using Nop.Web.Framework.Infrastructure;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+
+namespace MelveVo.Plugin.Promotion.NewsletterSubscription
+{
+    /// <summary>
+    /// Represents the NewsletterSubscription plugin
+    /// </summary>
+    public class NewsletterSubscriptionPlugin : BasePlugin, IMiscPlugin, Nop.Services.Cms.IWidgetPlugin
+    {
+        #region Fields
+
+        private readonly ISettingService _settingService;
+        private readonly IWebHelper _webHelper;
+        private readonly NewsletterSubscriptionSettings _newsletterSubscriptionSettings;
+
+        #endregion
+
+        #region Ctor
+
+        public NewsletterSubscriptionPlugin(
+            ISettingService settingService,
+            IWebHelper webHelper,
+            NewsletterSubscriptionSettings newsletterSubscriptionSettings)
+        {
+            _settingService = settingService;
+            _webHelper = webHelper;
+            _newsletterSubscriptionSettings = newsletterSubscriptionSettings;
+        }
+
+        #endregion
+
+        /// <summary>
+        /// Gets a configuration page URL
+        /// </summary>
+        public override string GetConfigurationPageUrl()
+        {
+            return $"{_webHelper.GetStoreLocation()}Admin/NewsletterSubscriptionDiscount/Configure";
+        }
+
+        /// <summary>
+        /// Gets widget zones where this widget should be rendered
+        /// </summary>
+        /// <returns>Widget zones</returns>
+        public Task<IList<string>> GetWidgetZonesAsync()
+        {
+            IList<string> _widgetZones = new List<string>();
+            if (_newsletterSubscriptionSettings.Enabled && _newsletterSubscriptionSettings.EnablePopupWindow)
+            {
+                _widgetZones.Add(PublicWidgetZones.HeaderHtmlTag);
+            }
+            return Task.FromResult(_widgetZones);
+        }
+
+        /// <summary>
+        /// Gets a type of a view component for displaying widget
+        /// </summary>
+        /// <param name="widgetZone">Name of the widget zone</param>
+        /// <returns>View component type</returns>
+        public Type GetWidgetViewComponent(string widgetZone)
+        {
+            return typeof(NewsletterSubscriptionViewComponent);
+        }
+        public bool HideInWidgetList => false;
+
+        public override async Task InstallAsync()
+        {
+            //locales
+            await InstallLocaleResources.InstallAsync();
+
+            await _settingService.SaveSettingAsync(new NewsletterSubscriptionSettings()
+            {
+                Enabled = true,
+                EnablePopupWindow = true,
+                PopupWindow = DestinationAdjustment.HomePage,
+
+                PopupTitle = "Special Offer",
+                PopupMessage = "Get <strong>$ 10 discount</strong> on your first order after subscribing to the Newsletter. Haggle other articles on our page.",
+
+                WelcomeMessage = "You are welcome!",
+                WelcomeMessageTiming = 2,
+                PopupTiming = 4,
+
+                PopupTemplate = "<div class=\"popup-subscribe\">" +
+                                    "<button class=\"close-popup\" type=\"button\" title=\"Compre-os\">x</button>"+
+                                    "<div class=\"top\">" +
+                                        "<span class=\"top-text\">" +
+                                            "<h3>Don’t forget to subscribe!</h3>" +
+                                            "Subscribe to our newsletter and get a <strong>$10 discount</strong> on your first shopping order." +
+                                    "</span>" +
+                                    "</div> " +
+                                    "<div class=\"bottom\">" +
+                                        "<div class=\"subscribe-content\">" +
+                                            "<div class=\"input-content\">" +
+                                               "<input type=\"email\" name=\"NewsletterEmailPopup\" id=\"newsletter-email-popup\" class=\"newsletter-email\" placeholder=\"Enter your email address\">" +
+                                            "</div>" +
+                                            "<div class=\"button-content\">" +
+                                                "<input type=\"button\" value=\"Subscribe\" id=\"newsletter-subscribe-popup\" class=\"button-1 newsletter-subscribe-button-popup\">" +
+                                            "</div>" +
+                                        "</div>" +
+                                        "<div class=\"clear\"></div>" +
+                                        "<div id=\"newsletter-popup-result\"></div>" +
+                                    "</div>" +
+                                "</div>",
+                SerialNumber = "",
+                showDebugInfo = false,
+                BonusType = BonusTypeAdjustment.Percent,
+                ActionType = ActionTypeAdjustment.CreateSubscription,
+                RewardPointsValue = 0,
+                DiscountPercentage = 10,
+                DiscountAmount = 0,
+                CouponExpiryTime = 14,
+                CouponPrefix = "",
+                CouponSufix = "",
+                CookieName = "MelveVoFreeTrial",
+                CookiesTimeout = 60
+            });
+            
+            var widgetSettings = EngineContext.Current.Resolve<WidgetSettings>();
+            if (!widgetSettings.ActiveWidgetSystemNames.Contains(PluginDescriptor.SystemName))
+            {
+                widgetSettings.ActiveWidgetSystemNames.Add(PluginDescriptor.SystemName);
+                await _settingService.SaveSettingAsync(widgetSettings);
+            }
+
+            var emailAccountSettings = EngineContext.Current.Resolve<EmailAccountSettings>();
+
+            var emailTemplateRepository = EngineContext.Current.Resolve<IRepository<MessageTemplate>>();
+
+            var messageTemplates = new List<MessageTemplate>
+            {
+                new MessageTemplate
+                {
+                    Name = "DisccountNewletterSubscription.StoreOwnerNotification",
+                    Subject = "%Store.Name% - New Newletter Subscription",
+                    Body = string.Format($"<p><a href=\"%Store.URL%\"> %Store.Name%</a> <br /> <br />" +
+                           $"A new Newsletter Sunscription! <br /> <br />" +
+                           $"Email: %NewsletterSubscription.Email%<br />" +
+                           $"</p>", Environment.NewLine),
+                    IsActive = true,
+                    EmailAccountId = emailAccountSettings.DefaultEmailAccountId
+                },
+                new MessageTemplate
+                {
+                    Name = "MelveVo.NewsletterSubscriptionDiscount.CouponNewSubscriber",
+                    Subject = "Your promo coes for new subscription",
+                    Body = string.Format($"<p>Welcome to our store,<br />" +
+                           $"Thank you for joining our store.<br />"+
+                           $"Now that you have joined our store, we are happy to give you a promo coupon<br />" +
+                           $"Copen Code: %NewsletterSubscriptionDiscount.CouponCode%<br />"+
+                           $"Sincerely,<br />" +
+                           $"it's Store!</p>", Environment.NewLine),
+                    IsActive = true,
+                    EmailAccountId = emailAccountSettings.DefaultEmailAccountId
+                },
+            };
+
+            await emailTemplateRepository.InsertAsync(messageTemplates);
+            await base.InstallAsync();
+        }
+
+        public override async Task UninstallAsync()
+        {
+            //locales
+            await InstallLocaleResources.UnInstallAsync("Newsletter.Subscription.Plugin");
+            await _settingService.DeleteSettingAsync<NewsletterSubscriptionSettings>();
+
+            var widgetSettings = EngineContext.Current.Resolve<WidgetSettings>();
+            if (widgetSettings.ActiveWidgetSystemNames.Contains(PluginDescriptor.SystemName))
+            {
+                widgetSettings.ActiveWidgetSystemNames.Remove(PluginDescriptor.SystemName);
+                await _settingService.SaveSettingAsync(widgetSettings);
+            }
+
+            var messageTemplateService = EngineContext.Current.Resolve<Nop.Services.Messages.IMessageTemplateService>();
+            var messageTemplatesNames = new List<string>();
+            messageTemplatesNames.Add("DisccountNewletterSubscription.StoreOwnerNotification");
+            messageTemplatesNames.Add("MelveVo.NewsletterSubscriptionDiscount.CouponNewSubscriber");
+
+            foreach (var messageTemplatesName in messageTemplatesNames)
+            {
+                var messageTemplate = (await messageTemplateService.GetMessageTemplatesByNameAsync(messageTemplatesName, 0)).FirstOrDefault();
+                if (messageTemplate is not null)
+                    await messageTemplateService.DeleteMessageTemplateAsync(messageTemplate);
+            }
+            await base.UninstallAsync();
+        }
+    }
+}
