@@ -5,7 +5,6 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 
 using Nop.Core.Infrastructure;
-using Nop.Web.Framework.Routing;
 
 namespace MelveVo.Plugin.Promotion.NewsletterSubscription.Infrastructure;
 
