@@ -94,27 +94,7 @@ namespace MelveVo.Plugin.Promotion.NewsletterSubscription
                 WelcomeMessageTiming = 2,
                 PopupTiming = 4,
 
-                PopupTemplate = "<div class=\"popup-subscribe\">" +
-                                    "<button class=\"close-popup\" type=\"button\" title=\"Compre-os\">x</button>"+
-                                    "<div class=\"top\">" +
-                                        "<span class=\"top-text\">" +
-                                            "<h3>Don’t forget to subscribe!</h3>" +
-                                            "Subscribe to our newsletter and get a <strong>$10 discount</strong> on your first shopping order." +
-                                    "</span>" +
-                                    "</div> " +
-                                    "<div class=\"bottom\">" +
-                                        "<div class=\"subscribe-content\">" +
-                                            "<div class=\"input-content\">" +
-                                               "<input type=\"email\" name=\"NewsletterEmailPopup\" id=\"newsletter-email-popup\" class=\"newsletter-email\" placeholder=\"Enter your email address\">" +
-                                            "</div>" +
-                                            "<div class=\"button-content\">" +
-                                                "<input type=\"button\" value=\"Subscribe\" id=\"newsletter-subscribe-popup\" class=\"button-1 newsletter-subscribe-button-popup\">" +
-                                            "</div>" +
-                                        "</div>" +
-                                        "<div class=\"clear\"></div>" +
-                                        "<div id=\"newsletter-popup-result\"></div>" +
-                                    "</div>" +
-                                "</div>",
+                PopupTemplate = NewsletterSubscriptionDefaults.PopupTemplateName,
                 SerialNumber = "",
                 showDebugInfo = false,
                 BonusType = BonusTypeAdjustment.Percent,

@@ -6,8 +6,6 @@ namespace NewsletterSubscription.Tests;
 
 public class LicenceTests
 {
-    private const string TrialStartKey = "NewsletterSubscription.TrialStartUtc";
-
     private static Task<LicenseStatus> StatusAsync(StoreFactory store) =>
         store.RunAsync(services => services.GetRequiredService<TestDataPlugin>().GetLicenseStatusAsync());
 
@@ -26,7 +24,7 @@ public class LicenceTests
         var message = await store.RunAsync(services => services.GetRequiredService<TestDataPlugin>().GetMessageAboutLicenceAsync());
         Assert.Contains(DateTime.UtcNow.AddDays(NewsletterSubscriptionDefaults.TrialPeriodDays).ToString("yyyy-MM-dd"), message);
 
-        await SetAsync(store, TrialStartKey, DateTime.UtcNow.AddDays(-NewsletterSubscriptionDefaults.TrialPeriodDays - 1));
+        await store.EndTrialAsync();
         var client = await store.InstallAsync();
         await client.PostAsync("/Admin/Plugin/Uninstall/SystemName", null);
 
@@ -48,7 +46,7 @@ public class LicenceTests
         Assert.Contains(errors, error => error.Contains("refuses"));
         Assert.Equal(LicenseStatus.BadSerialNumber, await StatusAsync(store));
 
-        await SetAsync(store, TrialStartKey, DateTime.UtcNow.AddDays(-NewsletterSubscriptionDefaults.TrialPeriodDays - 1));
+        await store.EndTrialAsync();
         Assert.Equal(LicenseStatus.TrialExpired, await StatusAsync(store));
     }
 

@@ -1,9 +1,13 @@
 using System.Net;
+using System.Text.Json;
+using System.Text.RegularExpressions;
+using MelveVo.Plugin.Promotion.NewsletterSubscription;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.DependencyInjection;
 using Nop.Data;
+using Nop.Services.Configuration;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -59,6 +63,34 @@ public class StoreFactory : WebApplicationFactory<Program>
         await action(services);
         return true;
     });
+
+    public Task ChangeSettingsAsync(Action<NewsletterSubscriptionSettings> change) => RunAsync(async services =>
+    {
+        var settingService = services.GetRequiredService<ISettingService>();
+        var settings = await settingService.LoadSettingAsync<NewsletterSubscriptionSettings>();
+        change(settings);
+        await settingService.SaveSettingAsync(settings);
+    });
+
+    /// <summary>
+    /// Moves the start of the trial back, so that it is over
+    /// </summary>
+    public Task EndTrialAsync() => RunAsync(services => services.GetRequiredService<ISettingService>()
+        .SetSettingAsync("NewsletterSubscription.TrialStartUtc", DateTime.UtcNow.AddDays(-NewsletterSubscriptionDefaults.TrialPeriodDays - 1)));
+
+    /// <summary>
+    /// Gets the antiforgery token of the popup on the home page
+    /// </summary>
+    public static async Task<string> GetTokenAsync(HttpClient client) =>
+        Regex.Match(await client.GetStringAsync("/"), "__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)").Groups[1].Value;
+
+    public static async Task<(bool Success, string Result)> SubscribeAsync(HttpClient client, string token, string email)
+    {
+        var response = await client.PostAsync("/plugins/newslettersubscriptiondiscount/subscribe",
+            new FormUrlEncodedContent(new Dictionary<string, string> { ["email"] = email, ["__RequestVerificationToken"] = token }));
+        var answer = JsonDocument.Parse(await response.Content.ReadAsStringAsync()).RootElement;
+        return (answer.GetProperty("Success").GetBoolean(), answer.GetProperty("Result").GetString());
+    }
 
     protected override void Dispose(bool disposing)
     {

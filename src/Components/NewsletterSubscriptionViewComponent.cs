@@ -82,7 +82,7 @@ namespace MelveVo.Plugin.Promotion.NewsletterSubscription.Components
 
             var ctx = _httpContextAccessor.HttpContext;
             ctx.Response.Cookies.Delete(_pluginSettings.CookieName);
-            ctx.Response.Cookies.Append(_pluginSettings.CookieName, "", cookieOptions);
+            ctx.Response.Cookies.Append(_pluginSettings.CookieName, "1", cookieOptions);
         }
 
         private async Task<string> GetResourceAsync(string name, int languageId, string defaultValue)
