@@ -146,6 +146,16 @@ namespace MelveVo.Plugin.Promotion.NewsletterSubscription
                     IsActive = true,
                     EmailAccountId = emailAccountSettings.DefaultEmailAccountId
                 },
+                new MessageTemplate
+                {
+                    Name = Services.MessageTemplatesNewsletterSubscription.UnsubscribeMessage,
+                    Subject = "%Store.Name% - Your newsletter reward is withdrawn",
+                    Body = "<p>You have unsubscribed from our newsletter, so the reward for subscribing is withdrawn.<br />" +
+                           "Coupon code: %NewsletterSubscriptionDiscount.CouponCode%<br />" +
+                           "Reward points: %NewsletterSubscriptionDiscount.RewardPointsValue%</p>",
+                    IsActive = true,
+                    EmailAccountId = emailAccountSettings.DefaultEmailAccountId
+                },
             };
 
             await emailTemplateRepository.InsertAsync(messageTemplates);
@@ -169,6 +179,7 @@ namespace MelveVo.Plugin.Promotion.NewsletterSubscription
             var messageTemplatesNames = new List<string>();
             messageTemplatesNames.Add("DisccountNewletterSubscription.StoreOwnerNotification");
             messageTemplatesNames.Add("MelveVo.NewsletterSubscriptionDiscount.CouponNewSubscriber");
+            messageTemplatesNames.Add(Services.MessageTemplatesNewsletterSubscription.UnsubscribeMessage);
 
             foreach (var messageTemplatesName in messageTemplatesNames)
             {

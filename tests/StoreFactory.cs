@@ -92,6 +92,15 @@ public class StoreFactory : WebApplicationFactory<Program>
         return (answer.GetProperty("Success").GetBoolean(), answer.GetProperty("Result").GetString());
     }
 
+    /// <summary>
+    /// Follows the activation link of the email's subscriptions, which activates or deactivates them
+    /// </summary>
+    public async Task ActivateAsync(HttpClient client, string email, bool active)
+    {
+        var guid = Data.Query<Nop.Core.Domain.Messages.NewsLetterSubscription>(s => s.Email == email).First().NewsLetterSubscriptionGuid;
+        (await client.GetAsync($"/newsletter/subscriptionactivation/{guid}/{active}")).EnsureSuccessStatusCode();
+    }
+
     protected override void Dispose(bool disposing)
     {
         base.Dispose(disposing);

@@ -34,6 +34,8 @@ namespace MelveVo.Plugin.Promotion.NewsletterSubscription.Services
                 tokens.Add(new Token("NewsletterSubscriptionDiscount.CouponCode", discount.CouponCode));
             else
                 tokens.Add(new Token("NewsletterSubscriptionDiscount.CouponCode", ""));
+            tokens.Add(new Token("ZENDATRANewsLetterSubscription.DiscountCode", discount?.CouponCode ?? ""));
+            tokens.Add(new Token("ZENDATRANewsLetterSubscription.CreateDate", subscription.CreatedOnUtc.ToString("d")));
         }
     }
 }

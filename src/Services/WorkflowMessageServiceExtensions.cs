@@ -34,7 +34,7 @@ namespace MelveVo.Plugin.Promotion.NewsletterSubscription.Services
             if (store is null)
                 return;
 
-            var messageTemplateName = subscribe ? "NewsLetterSubscriptionDiscountCode" : "NewsLetterUnsubscriptionDiscountCode";
+            var messageTemplateName = subscribe ? NewsletterSubscriptionMessageTemplateSystemNames.NewsletterSubscriptionCouponMessage : MessageTemplatesNewsletterSubscription.UnsubscribeMessage;
             var messageTemplate = (await _messageTemplateService.GetMessageTemplatesByNameAsync(messageTemplateName, subscription.StoreId)).FirstOrDefault();
             if (messageTemplate is null || !messageTemplate.IsActive)
                 return;
