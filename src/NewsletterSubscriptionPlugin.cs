@@ -48,7 +48,7 @@ namespace MelveVo.Plugin.Promotion.NewsletterSubscription
         /// </summary>
         public override string GetConfigurationPageUrl()
         {
-            return $"{_webHelper.GetStoreLocation()}Admin/NewsletterSubscriptionDiscount/Configure";
+            return $"{_webHelper.GetStoreLocation()}Admin/NewsletterSubscriptionSettings/Configure";
         }
 
         /// <summary>

@@ -255,7 +255,7 @@ namespace MelveVo.Plugin.Promotion.NewsletterSubscription.Controllers
 
             await ShowAnnounce();
 
-            return View(GetLocalResource(NewsletterSubscriptionDefaults.ConfigurationViewPath), model);
+            return View(NewsletterSubscriptionDefaults.ConfigurationViewPath, model);
         }
 
         [HttpPost]
@@ -438,7 +438,7 @@ namespace MelveVo.Plugin.Promotion.NewsletterSubscription.Controllers
             else
                 ShowNotifySuccess("Trial period has been extended!");
 
-            return RedirectToAction("Configure", "NewsletterSubscriptionSettings", new { Message = "Old coupons were successfully erased!" });
+            return RedirectToAction("Configure", "NewsletterSubscriptionSettings");
         }
 
         #endregion Actions
