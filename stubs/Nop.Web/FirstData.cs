@@ -19,7 +19,7 @@ public static class FirstData
         data.Insert(new Language { Name = "English" });
         data.Insert(new Store { Name = "Your store name", Url = (urls?.Split(';')[0] ?? "http://localhost:5080").TrimEnd('/') + "/", DefaultLanguageId = 1 });
         data.Insert(new Currency { CurrencyCode = "USD", Rate = 1, DisplayLocale = "en-US" });
-        data.Insert(new EmailAccount { Email = "test@mail.com", DisplayName = "Store name" });
+        data.Insert(new EmailAccount { Email = "test@mail.com" });
         data.Insert(new Customer { Email = "admin@yourstore.com", FirstName = "John", LastName = "Smith", LanguageId = 1 });
         data.Insert(new NewsLetterSubscriptionType { TickedByDefault = true });
         data.Insert(new MessageTemplate

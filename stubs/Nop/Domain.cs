@@ -110,7 +110,6 @@ namespace Nop.Core.Domain.Messages
     public class EmailAccount : BaseEntity
     {
         public string Email { get; set; }
-        public string DisplayName { get; set; }
     }
 
     public class EmailAccountSettings : ISettings
