@@ -10,7 +10,7 @@ namespace Nop.Web;
 
 public record LoadedPlugin(PluginDescriptor Descriptor, Assembly Assembly)
 {
-    public Type PluginType => Assembly.GetTypes().Single(type => typeof(IPlugin).IsAssignableFrom(type) && !type.IsAbstract);
+    public Type PluginType { get; } = Assembly.GetTypes().Single(type => typeof(IPlugin).IsAssignableFrom(type) && !type.IsAbstract);
 }
 
 public class PluginManager(IReadOnlyList<LoadedPlugin> plugins, NopDataStore data, ISettingService settingService, IServiceProvider services)
