@@ -15,8 +15,14 @@ public class PopupTests
         Assert.Contains(Popup, await store.NewClient().GetStringAsync("/"));
         Assert.DoesNotContain(Popup, await store.NewClient().GetStringAsync("/Home/About"));
 
-        await store.ChangeSettingsAsync(settings => settings.PopupWindow = DestinationAdjustment.AllPages);
-        Assert.Contains(Popup, await store.NewClient().GetStringAsync("/Home/About"));
+        await store.ChangeSettingsAsync(settings =>
+        {
+            settings.PopupWindow = DestinationAdjustment.AllPages;
+            settings.DiscountPercentage = 12.5m;
+        });
+        var page = await store.NewClient().GetStringAsync("/Home/About");
+        Assert.Contains(Popup, page);
+        Assert.Contains("<strong>12.5%</strong>", page);
     }
 
     [Fact]

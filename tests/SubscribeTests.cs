@@ -35,6 +35,13 @@ public class SubscribeTests
 
         await store.ChangeSettingsAsync(settings => settings.Enabled = false);
         Assert.Equal((false, "The newsletter subscription is disabled."), await StoreFactory.SubscribeAsync(client, token, "ann@example.com"));
+
+        //no type ticked by default: nothing to subscribe to
+        await store.ChangeSettingsAsync(settings => settings.Enabled = true);
+        var type = Assert.Single(store.Data.Query<NewsLetterSubscriptionType>());
+        type.TickedByDefault = false;
+        store.Data.Update(type);
+        Assert.Equal((false, "The newsletter subscription is disabled."), await StoreFactory.SubscribeAsync(client, token, "ann@example.com"));
         Assert.Empty(store.Data.Query<NewsLetterSubscription>());
     }
 

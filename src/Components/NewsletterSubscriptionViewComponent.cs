@@ -109,7 +109,7 @@ namespace MelveVo.Plugin.Promotion.NewsletterSubscription.Components
                 case BonusTypeAdjustment.Percent:
                     if (_pluginSettings.DiscountPercentage > decimal.Zero)
                     {
-                        model.BonusValue = _pluginSettings.DiscountPercentage.ToString("#") + "%";
+                        model.BonusValue = _pluginSettings.DiscountPercentage.ToString("0.####") + "%";
                         model.BonusCaption = await GetResourceAsync("BonusCaption", languageId, "Thank you for subscribing! Here is your coupon code:");
                     }
                     break;

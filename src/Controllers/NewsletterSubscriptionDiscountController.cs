@@ -95,8 +95,9 @@ public partial class NewsletterSubscriptionDiscountController : Nop.Web.Controll
         var subscriptionTypes = allSubsriptionTypes.Where(type => type.TickedByDefault).ToList();
         if (!subscriptionTypes.Any())
         {
-            //nothing to do here
-            return Json(new { Success = true, Result = "" });
+            //there is no type to subscribe to
+            var message = await _localizationService.GetResourceAsync("Plugins.ZENDATRA.NewsletterSubscription.Disabled");
+            return Json(new { Success = false, Result = message });
         }
 
         var currentSubscriptions = await _newsLetterSubscriptionService
