@@ -13,5 +13,5 @@ public static class NewsletterSubscriptionMessageTemplateSystemNames
     /// <summary>
     /// Message template that notifies the store owner of a new subscription
     /// </summary>
-    public const string NewsletterBalanceAdjustmentMessage = "DisccountNewletterSubscription.StoreOwnerNotification";
+    public const string NewsletterSubscriptionStoreOwnerNotificationMessage = "DisccountNewletterSubscription.StoreOwnerNotification";
 }

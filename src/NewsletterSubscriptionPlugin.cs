@@ -105,7 +105,7 @@ namespace MelveVo.Plugin.Promotion.NewsletterSubscription
                 CouponExpiryTime = 14,
                 CouponPrefix = "",
                 CouponSufix = "",
-                CookieName = "MelveVoFreeTrial",
+                CookieName = NewsletterSubscriptionDefaults.NewsletterCookieName,
                 CookiesTimeout = 60
             });
             
@@ -124,7 +124,7 @@ namespace MelveVo.Plugin.Promotion.NewsletterSubscription
             {
                 new MessageTemplate
                 {
-                    Name = "DisccountNewletterSubscription.StoreOwnerNotification",
+                    Name = NewsletterSubscriptionMessageTemplateSystemNames.NewsletterSubscriptionStoreOwnerNotificationMessage,
                     Subject = "%Store.Name% - New Newletter Subscription",
                     Body = string.Format($"<p><a href=\"%Store.URL%\"> %Store.Name%</a> <br /> <br />" +
                            $"A new Newsletter Sunscription! <br /> <br />" +
@@ -135,7 +135,7 @@ namespace MelveVo.Plugin.Promotion.NewsletterSubscription
                 },
                 new MessageTemplate
                 {
-                    Name = "MelveVo.NewsletterSubscriptionDiscount.CouponNewSubscriber",
+                    Name = NewsletterSubscriptionMessageTemplateSystemNames.NewsletterSubscriptionCouponMessage,
                     Subject = "Your promo coes for new subscription",
                     Body = string.Format($"<p>Welcome to our store,<br />" +
                            $"Thank you for joining our store.<br />"+
@@ -177,8 +177,8 @@ namespace MelveVo.Plugin.Promotion.NewsletterSubscription
 
             var messageTemplateService = EngineContext.Current.Resolve<Nop.Services.Messages.IMessageTemplateService>();
             var messageTemplatesNames = new List<string>();
-            messageTemplatesNames.Add("DisccountNewletterSubscription.StoreOwnerNotification");
-            messageTemplatesNames.Add("MelveVo.NewsletterSubscriptionDiscount.CouponNewSubscriber");
+            messageTemplatesNames.Add(NewsletterSubscriptionMessageTemplateSystemNames.NewsletterSubscriptionStoreOwnerNotificationMessage);
+            messageTemplatesNames.Add(NewsletterSubscriptionMessageTemplateSystemNames.NewsletterSubscriptionCouponMessage);
             messageTemplatesNames.Add(Services.MessageTemplatesNewsletterSubscription.UnsubscribeMessage);
 
             foreach (var messageTemplatesName in messageTemplatesNames)

@@ -25,7 +25,7 @@ public class PluginInstallTests
         Assert.Contains("SystemName", widgets.ActiveWidgetSystemNames);
         var templates = store.Data.Query<MessageTemplate>().Select(template => template.Name).ToList();
         Assert.Contains(NewsletterSubscriptionMessageTemplateSystemNames.NewsletterSubscriptionCouponMessage, templates);
-        Assert.Contains(NewsletterSubscriptionMessageTemplateSystemNames.NewsletterBalanceAdjustmentMessage, templates);
+        Assert.Contains(NewsletterSubscriptionMessageTemplateSystemNames.NewsletterSubscriptionStoreOwnerNotificationMessage, templates);
         Assert.Contains(store.Data.Query<LocaleStringResource>(), resource => resource.ResourceName == "Plugins.Misc.FormError");
         Assert.Contains("/Admin/NewsletterSubscription", await client.GetStringAsync("/Admin/Plugin/List"));
 

@@ -241,16 +241,16 @@ namespace MelveVo.Plugin.Promotion.NewsletterSubscription.Controllers
 
             model.PrimaryStoreCurrencyCode = (await _currencyService.GetCurrencyByIdAsync(_currencySettings.PrimaryStoreCurrencyId)).CurrencyCode;
 
-            var masterTemplates = (await _messageTemplateService.GetMessageTemplatesByNameAsync(NewsletterSubscriptionMessageTemplateSystemNames.NewsletterBalanceAdjustmentMessage)).FirstOrDefault();
-            if (masterTemplates != null)
+            var messageTemplate = (await _messageTemplateService.GetMessageTemplatesByNameAsync(NewsletterSubscriptionMessageTemplateSystemNames.NewsletterSubscriptionStoreOwnerNotificationMessage)).FirstOrDefault();
+            if (messageTemplate != null)
             {
-                model.MessageTemplateId1 = masterTemplates.Id;
+                model.StoreOwnerNotificationMessageTemplateId = messageTemplate.Id;
             }
 
-            masterTemplates = (await _messageTemplateService.GetMessageTemplatesByNameAsync(NewsletterSubscriptionMessageTemplateSystemNames.NewsletterSubscriptionCouponMessage)).FirstOrDefault();
-            if (masterTemplates != null)
+            messageTemplate = (await _messageTemplateService.GetMessageTemplatesByNameAsync(NewsletterSubscriptionMessageTemplateSystemNames.NewsletterSubscriptionCouponMessage)).FirstOrDefault();
+            if (messageTemplate != null)
             {
-                model.MessageTemplateId2 = masterTemplates.Id;
+                model.CouponMessageTemplateId = messageTemplate.Id;
             }
 
             await ShowAnnounce();

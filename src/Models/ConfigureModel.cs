@@ -122,8 +122,8 @@ public record ConfigureModel : BaseNopModel, ISettingsModel, ILocalizedModel<Con
     [NopResourceDisplayName("Admin.MelveVo.Plugin.Promotion.NewsletterSubscription.Settings.StoreUrl")]
     public string StoreUrl { get; set; }
 
-    public int MessageTemplateId1 { get; set; }
-    public int MessageTemplateId2 { get; set; }
+    public int StoreOwnerNotificationMessageTemplateId { get; set; }
+    public int CouponMessageTemplateId { get; set; }
     public LicenseStatus LicenseStatus { get; set; }
     public string TrialPeriodEnd { get; set; }
     #endregion
@@ -415,14 +415,14 @@ public record ConfigureModel : BaseNopModel, ISettingsModel, ILocalizedModel<Con
         builder.Append((object)StoreUrl);
 
         builder.Append(", ");
-        builder.Append("MessageTemplateId1");
+        builder.Append("StoreOwnerNotificationMessageTemplateId");
         builder.Append(" = ");
-        builder.Append(MessageTemplateId1.ToString());
+        builder.Append(StoreOwnerNotificationMessageTemplateId.ToString());
 
         builder.Append(", ");
-        builder.Append("MessageTemplateId2");
+        builder.Append("CouponMessageTemplateId");
         builder.Append(" = ");
-        builder.Append(MessageTemplateId2.ToString());
+        builder.Append(CouponMessageTemplateId.ToString());
 
         builder.Append(", ");
         builder.Append(nameof(LicenseStatus));
