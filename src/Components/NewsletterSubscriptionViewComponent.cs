@@ -131,7 +131,7 @@ namespace MelveVo.Plugin.Promotion.NewsletterSubscription.Components
             if (!_pluginSettings.EnablePopupWindow)
                 return Content("");
 
-            if ((int)_pluginSettings.PopupWindow == 0)
+            if (_pluginSettings.PopupWindow == DestinationAdjustment.HomePage)
             {
                 string controller = "", action = "";
                 try

@@ -85,7 +85,6 @@ public partial class NewsletterSubscriptionDiscountController : Nop.Web.Controll
 
         email = email.Trim(); // take clean email
 
-        ActionTypeAdjustment? actionType = _pluginSettings.ActionType;
         var store = await _storeContext.GetCurrentStoreAsync();
         var language = await _workContext.GetWorkingLanguageAsync();
 
@@ -105,7 +104,7 @@ public partial class NewsletterSubscriptionDiscountController : Nop.Web.Controll
 
         var subscriptionGuid = currentSubscriptions.FirstOrDefault()?.NewsLetterSubscriptionGuid ?? Guid.NewGuid();
 
-        var createSubscription = actionType == ActionTypeAdjustment.CreateSubscription;
+        var createSubscription = _pluginSettings.ActionType == ActionTypeAdjustment.CreateSubscription;
 
         NewsLetterSubscription existingSubscription;
 

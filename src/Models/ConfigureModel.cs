@@ -197,12 +197,12 @@ public record ConfigureModel : BaseNopModel, ISettingsModel, ILocalizedModel<Con
         builder.Append(", ");
         builder.Append("PopupWindow");
         builder.Append(" = ");
-        builder.Append((object)PopupWindow);
+        builder.Append(PopupWindow);
 
         builder.Append(", ");
         builder.Append("AvailableDestinationValues");
         builder.Append(" = ");
-        builder.Append((object)AvailableDestinationValues);
+        builder.Append(AvailableDestinationValues);
 
         builder.Append(", ");
         builder.Append("PopupWindow_OverrideForStore");
@@ -212,7 +212,7 @@ public record ConfigureModel : BaseNopModel, ISettingsModel, ILocalizedModel<Con
         builder.Append(", ");
         builder.Append("PopupTitle");
         builder.Append(" = ");
-        builder.Append((object)PopupTitle);
+        builder.Append(PopupTitle);
 
         builder.Append(", ");
         builder.Append("PopupTitle_OverrideForStore");
@@ -222,7 +222,7 @@ public record ConfigureModel : BaseNopModel, ISettingsModel, ILocalizedModel<Con
         builder.Append(", ");
         builder.Append("PopupMessage");
         builder.Append(" = ");
-        builder.Append((object)PopupMessage);
+        builder.Append(PopupMessage);
 
         builder.Append(", ");
         builder.Append("PopupMessage_OverrideForStore");
@@ -242,7 +242,7 @@ public record ConfigureModel : BaseNopModel, ISettingsModel, ILocalizedModel<Con
         builder.Append(", ");
         builder.Append("WelcomeMessage");
         builder.Append(" = ");
-        builder.Append((object)WelcomeMessage);
+        builder.Append(WelcomeMessage);
 
         builder.Append(", ");
         builder.Append("WelcomeMessage_OverrideForStore");
@@ -262,12 +262,12 @@ public record ConfigureModel : BaseNopModel, ISettingsModel, ILocalizedModel<Con
         builder.Append(", ");
         builder.Append("PopupTemplate");
         builder.Append(" = ");
-        builder.Append((object)PopupTemplate);
+        builder.Append(PopupTemplate);
 
         builder.Append(", ");
         builder.Append("PopupTemplateValues");
         builder.Append(" = ");
-        builder.Append((object)PopupTemplateValues);
+        builder.Append(PopupTemplateValues);
 
         builder.Append(", ");
         builder.Append("PopupTemplate_OverrideForStore");
@@ -287,7 +287,7 @@ public record ConfigureModel : BaseNopModel, ISettingsModel, ILocalizedModel<Con
         builder.Append(", ");
         builder.Append("CookieName");
         builder.Append(" = ");
-        builder.Append((object)CookieName);
+        builder.Append(CookieName);
 
         builder.Append(", ");
         builder.Append("CookieName_OverrideForStore");
@@ -307,12 +307,12 @@ public record ConfigureModel : BaseNopModel, ISettingsModel, ILocalizedModel<Con
         builder.Append(", ");
         builder.Append("BonusType");
         builder.Append(" = ");
-        builder.Append((object)BonusType);
+        builder.Append(BonusType);
 
         builder.Append(", ");
         builder.Append("BonusTypeValues");
         builder.Append(" = ");
-        builder.Append((object)BonusTypeValues);
+        builder.Append(BonusTypeValues);
 
         builder.Append(", ");
         builder.Append("BonusType_OverrideForStore");
@@ -322,12 +322,12 @@ public record ConfigureModel : BaseNopModel, ISettingsModel, ILocalizedModel<Con
         builder.Append(", ");
         builder.Append("ActionType");
         builder.Append(" = ");
-        builder.Append((object)ActionType);
+        builder.Append(ActionType);
 
         builder.Append(", ");
         builder.Append("ActionTypeValues");
         builder.Append(" = ");
-        builder.Append((object)ActionTypeValues);
+        builder.Append(ActionTypeValues);
 
         builder.Append(", ");
         builder.Append("ActionType_OverrideForStore");
@@ -367,7 +367,7 @@ public record ConfigureModel : BaseNopModel, ISettingsModel, ILocalizedModel<Con
         builder.Append(", ");
         builder.Append("PrimaryStoreCurrencyCode");
         builder.Append(" = ");
-        builder.Append((object)PrimaryStoreCurrencyCode);
+        builder.Append(PrimaryStoreCurrencyCode);
 
         builder.Append(", ");
         builder.Append("CouponExpiryTime");
@@ -382,7 +382,7 @@ public record ConfigureModel : BaseNopModel, ISettingsModel, ILocalizedModel<Con
         builder.Append(", ");
         builder.Append("CouponPrefix");
         builder.Append(" = ");
-        builder.Append((object)CouponPrefix);
+        builder.Append(CouponPrefix);
 
         builder.Append(", ");
         builder.Append("CouponPrefix_OverrideForStore");
@@ -392,7 +392,7 @@ public record ConfigureModel : BaseNopModel, ISettingsModel, ILocalizedModel<Con
         builder.Append(", ");
         builder.Append("CouponSufix");
         builder.Append(" = ");
-        builder.Append((object)CouponSufix);
+        builder.Append(CouponSufix);
 
         builder.Append(", ");
         builder.Append("CouponSufix_OverrideForStore");
@@ -402,7 +402,7 @@ public record ConfigureModel : BaseNopModel, ISettingsModel, ILocalizedModel<Con
         builder.Append(", ");
         builder.Append("SerialNumber");
         builder.Append(" = ");
-        builder.Append((object)SerialNumber);
+        builder.Append(SerialNumber);
 
         builder.Append(", ");
         builder.Append("showDebugInfo");
@@ -412,7 +412,7 @@ public record ConfigureModel : BaseNopModel, ISettingsModel, ILocalizedModel<Con
         builder.Append(", ");
         builder.Append("StoreUrl");
         builder.Append(" = ");
-        builder.Append((object)StoreUrl);
+        builder.Append(StoreUrl);
 
         builder.Append(", ");
         builder.Append("StoreOwnerNotificationMessageTemplateId");
@@ -427,17 +427,17 @@ public record ConfigureModel : BaseNopModel, ISettingsModel, ILocalizedModel<Con
         builder.Append(", ");
         builder.Append(nameof(LicenseStatus));
         builder.Append(" = ");
-        builder.Append(this.LicenseStatus.ToString());
+        builder.Append(LicenseStatus.ToString());
 
         builder.Append(", ");
         builder.Append("TrialPeriodEnd");
         builder.Append(" = ");
-        builder.Append((object)TrialPeriodEnd);
+        builder.Append(TrialPeriodEnd);
 
         builder.Append(", ");
         builder.Append("Locales");
         builder.Append(" = ");
-        builder.Append((object)Locales);
+        builder.Append(Locales);
         return true;
     }
 
