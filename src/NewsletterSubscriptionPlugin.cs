@@ -57,12 +57,12 @@ namespace MelveVo.Plugin.Promotion.NewsletterSubscription
         /// <returns>Widget zones</returns>
         public Task<IList<string>> GetWidgetZonesAsync()
         {
-            IList<string> _widgetZones = new List<string>();
+            IList<string> widgetZones = new List<string>();
             if (_newsletterSubscriptionSettings.Enabled && _newsletterSubscriptionSettings.EnablePopupWindow)
             {
-                _widgetZones.Add(PublicWidgetZones.HeaderHtmlTag);
+                widgetZones.Add(PublicWidgetZones.HeaderHtmlTag);
             }
-            return Task.FromResult(_widgetZones);
+            return Task.FromResult(widgetZones);
         }
 
         /// <summary>

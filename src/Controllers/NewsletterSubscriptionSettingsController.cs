@@ -199,32 +199,32 @@ namespace MelveVo.Plugin.Promotion.NewsletterSubscription.Controllers
 
             foreach (BonusTypeAdjustment bonusType in Enum.GetValues(typeof(BonusTypeAdjustment)))
             {
-                var BonusType = new SelectListItem();
-                model.BonusTypeValues.Add(BonusType);
+                var bonusTypeItem = new SelectListItem();
+                model.BonusTypeValues.Add(bonusTypeItem);
 
-                BonusType.Text = await _localizationService.GetLocalizedEnumAsync(bonusType);
-                BonusType.Value = bonusType.ToString();
-                BonusType.Selected = bonusType == pluginSettings.BonusType;
+                bonusTypeItem.Text = await _localizationService.GetLocalizedEnumAsync(bonusType);
+                bonusTypeItem.Value = bonusType.ToString();
+                bonusTypeItem.Selected = bonusType == pluginSettings.BonusType;
             }
 
             foreach (ActionTypeAdjustment actionType in Enum.GetValues(typeof(ActionTypeAdjustment)))
             {
-                var ActionType = new SelectListItem();
-                model.ActionTypeValues.Add(ActionType);
+                var actionTypeItem = new SelectListItem();
+                model.ActionTypeValues.Add(actionTypeItem);
 
-                ActionType.Text = await _localizationService.GetLocalizedEnumAsync(actionType);
-                ActionType.Value = actionType.ToString();
-                ActionType.Selected = actionType == pluginSettings.ActionType;
+                actionTypeItem.Text = await _localizationService.GetLocalizedEnumAsync(actionType);
+                actionTypeItem.Value = actionType.ToString();
+                actionTypeItem.Selected = actionType == pluginSettings.ActionType;
             }
 
             foreach(DestinationAdjustment destination in Enum.GetValues(typeof(DestinationAdjustment)))
             {
-                var PopupWindow = new SelectListItem();
-                model.AvailableDestinationValues.Add(PopupWindow);
+                var destinationItem = new SelectListItem();
+                model.AvailableDestinationValues.Add(destinationItem);
 
-                PopupWindow.Text = await _localizationService.GetLocalizedEnumAsync(destination);
-                PopupWindow.Value = destination.ToString();
-                PopupWindow.Selected = destination == pluginSettings.PopupWindow;
+                destinationItem.Text = await _localizationService.GetLocalizedEnumAsync(destination);
+                destinationItem.Value = destination.ToString();
+                destinationItem.Selected = destination == pluginSettings.PopupWindow;
             }
 
             var popupTemplates = await GetPopupTemplates();

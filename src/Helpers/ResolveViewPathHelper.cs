@@ -26,19 +26,19 @@ public class ResolveViewPathHelper
 
         return await staticCacheManager.GetAsync(cacheKey, () =>
         {
-            var _fileProvider = EngineContext.Current.Resolve<INopFileProvider>();
+            var fileProvider = EngineContext.Current.Resolve<INopFileProvider>();
             // first, we have the option to load theme and plugin stuff
             // 1. /Plugins/Themes/{your-theme}/Views/{controller-name}/{action-name}.cshtml
             // 2. /Plugins/Themes/Views/{controller-name}/{action-name}.cshtml
 
             var filePath = $"Plugins\\Themes\\{currentThemeName}\\Views\\{file}";
-            if (!_fileProvider.FileExists(_fileProvider.MapPath(filePath)))
+            if (!fileProvider.FileExists(fileProvider.MapPath(filePath)))
             {
                 filePath = $"Plugins\\Themes\\Views\\{file}";
-                if (!_fileProvider.FileExists(_fileProvider.MapPath(filePath)))
+                if (!fileProvider.FileExists(fileProvider.MapPath(filePath)))
                 {
                     filePath = $"{PluginLog.Folder}\\{currentThemeName}\\Views\\{file}";
-                    if (!_fileProvider.FileExists(_fileProvider.MapPath(filePath)))
+                    if (!fileProvider.FileExists(fileProvider.MapPath(filePath)))
                     {
                         filePath = $"{PluginLog.Folder}\\Views\\{file}";
                     }

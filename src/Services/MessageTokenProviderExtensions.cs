@@ -25,9 +25,9 @@ namespace MelveVo.Plugin.Promotion.NewsletterSubscription.Services
         public static async Task AddNewsletterSubscriptionTokensAsync(this IMessageTokenProvider messageTokenProvider,
             IList<Token> tokens, NewsLetterSubscription subscription, Discount discount)
         {
-            var _settingService = EngineContext.Current.Resolve<ISettingService>();
+            var settingService = EngineContext.Current.Resolve<ISettingService>();
             var storeId = subscription.StoreId;
-            var newsletterSubscriptionSettings = await _settingService.LoadSettingAsync<NewsletterSubscriptionSettings>(storeId);
+            var newsletterSubscriptionSettings = await settingService.LoadSettingAsync<NewsletterSubscriptionSettings>(storeId);
 
             tokens.Add(new Token("NewsletterSubscriptionDiscount.RewardPointsValue", newsletterSubscriptionSettings.RewardPointsValue.ToString()));
             if (discount != null)

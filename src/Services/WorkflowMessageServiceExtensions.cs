@@ -21,58 +21,58 @@ namespace MelveVo.Plugin.Promotion.NewsletterSubscription.Services
         public static async Task SendNewsLetterSubscriptionDiscountCodeAsync(this IWorkflowMessageService workflowMessageService,
             NewsLetterSubscription subscription, Discount discount, bool subscribe)
         {
-            var _messageTokenProvider = EngineContext.Current.Resolve<IMessageTokenProvider>();
-            var _messageTemplateService = EngineContext.Current.Resolve<IMessageTemplateService>();
-            var _emailAccountService = EngineContext.Current.Resolve<IEmailAccountService>();
-            var _emailAccountSettings = EngineContext.Current.Resolve<EmailAccountSettings>();
-            var _storeService = EngineContext.Current.Resolve<IStoreService>();
-            var _customerService = EngineContext.Current.Resolve<ICustomerService>();
-            var _localizationService = EngineContext.Current.Resolve<ILocalizationService>();
-            var _workContext = EngineContext.Current.Resolve<IWorkContext>();
+            var messageTokenProvider = EngineContext.Current.Resolve<IMessageTokenProvider>();
+            var messageTemplateService = EngineContext.Current.Resolve<IMessageTemplateService>();
+            var emailAccountService = EngineContext.Current.Resolve<IEmailAccountService>();
+            var emailAccountSettings = EngineContext.Current.Resolve<EmailAccountSettings>();
+            var storeService = EngineContext.Current.Resolve<IStoreService>();
+            var customerService = EngineContext.Current.Resolve<ICustomerService>();
+            var localizationService = EngineContext.Current.Resolve<ILocalizationService>();
+            var workContext = EngineContext.Current.Resolve<IWorkContext>();
 
-            var store = await _storeService.GetStoreByIdAsync(subscription.StoreId);
+            var store = await storeService.GetStoreByIdAsync(subscription.StoreId);
             if (store is null)
                 return;
 
             var messageTemplateName = subscribe ? NewsletterSubscriptionMessageTemplateSystemNames.NewsletterSubscriptionCouponMessage : MessageTemplatesNewsletterSubscription.UnsubscribeMessage;
-            var messageTemplate = (await _messageTemplateService.GetMessageTemplatesByNameAsync(messageTemplateName, subscription.StoreId)).FirstOrDefault();
+            var messageTemplate = (await messageTemplateService.GetMessageTemplatesByNameAsync(messageTemplateName, subscription.StoreId)).FirstOrDefault();
             if (messageTemplate is null || !messageTemplate.IsActive)
                 return;
 
             //email account
             var languageId = store.DefaultLanguageId;
-            var customer = await _customerService.GetCustomerByEmailAsync(subscription.Email);
+            var customer = await customerService.GetCustomerByEmailAsync(subscription.Email);
             if (customer is not null)
                 languageId = customer.LanguageId ?? store.DefaultLanguageId;
             else
             {
-                customer = await _workContext.GetCurrentCustomerAsync();
-                languageId = (await _workContext.GetWorkingLanguageAsync()).Id;
+                customer = await workContext.GetCurrentCustomerAsync();
+                languageId = (await workContext.GetWorkingLanguageAsync()).Id;
             }
 
 
-            var emailAccountId = await _localizationService.GetLocalizedAsync(messageTemplate, mt => mt.EmailAccountId, languageId);
-            var emailAccount = await _emailAccountService.GetEmailAccountByIdAsync(emailAccountId)
-                               ?? await _emailAccountService.GetEmailAccountByIdAsync(_emailAccountSettings.DefaultEmailAccountId)
-                               ?? (await _emailAccountService.GetAllEmailAccountsAsync()).FirstOrDefault();
+            var emailAccountId = await localizationService.GetLocalizedAsync(messageTemplate, mt => mt.EmailAccountId, languageId);
+            var emailAccount = await emailAccountService.GetEmailAccountByIdAsync(emailAccountId)
+                               ?? await emailAccountService.GetEmailAccountByIdAsync(emailAccountSettings.DefaultEmailAccountId)
+                               ?? (await emailAccountService.GetAllEmailAccountsAsync()).FirstOrDefault();
 
             //tokens
             var tokens = new List<Token>();
-            await _messageTokenProvider.AddStoreTokensAsync(tokens, store, emailAccount, languageId);
-            await _messageTokenProvider.AddNewsLetterSubscriptionTokensAsync(tokens, subscription);
+            await messageTokenProvider.AddStoreTokensAsync(tokens, store, emailAccount, languageId);
+            await messageTokenProvider.AddNewsLetterSubscriptionTokensAsync(tokens, subscription);
 
             if (customer is not null)
-                await _messageTokenProvider.AddCustomerTokensAsync(tokens, customer);
+                await messageTokenProvider.AddCustomerTokensAsync(tokens, customer);
 
-            await MessageTokenProviderExtensions.AddNewsletterSubscriptionTokensAsync(_messageTokenProvider, tokens, subscription, discount);
+            await messageTokenProvider.AddNewsletterSubscriptionTokensAsync(tokens, subscription, discount);
 
 
             var toEmail = subscription.Email;
             var toName = string.Empty;
 
-            if (customer != null && await _customerService.IsRegisteredAsync(customer))
+            if (customer != null && await customerService.IsRegisteredAsync(customer))
             {
-                toName = await _customerService.GetCustomerFullNameAsync(customer);
+                toName = await customerService.GetCustomerFullNameAsync(customer);
             }
 
             await workflowMessageService.SendNotificationAsync(messageTemplate, emailAccount,
