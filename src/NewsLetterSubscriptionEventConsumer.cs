@@ -163,7 +163,7 @@ public class NewsLetterSubscriptionEventConsumer : IConsumer<EmailSubscribedEven
         //received a coupon code for subscribing to the newsletter
         if (pluginSettings.BonusType == BonusTypeAdjustment.Amount || pluginSettings.BonusType == BonusTypeAdjustment.Percent)
         {
-            var discountName = $"Newsletter discount for {email}";
+            var discountName = $"{NewsletterSubscriptionDefaults.CouponPrefix} {email}";
             var discounts = await _discountService.GetAllDiscountsAsync(DiscountType.AssignedToOrderSubTotal,
                 null, discountName, false, null, null, true, 0);
 
@@ -302,7 +302,7 @@ public class NewsLetterSubscriptionEventConsumer : IConsumer<EmailSubscribedEven
         //try to get the original coupon code of subscribe and deactivate it.
         if (pluginSettings.BonusType == BonusTypeAdjustment.Amount || pluginSettings.BonusType == BonusTypeAdjustment.Percent)
         {
-            var discountName = $"Newsletter discount for {email}";
+            var discountName = $"{NewsletterSubscriptionDefaults.CouponPrefix} {email}";
             var discounts = await _discountService.GetAllDiscountsAsync(DiscountType.AssignedToOrderSubTotal,
                 null, discountName, false, null, null, true, 0);
 
